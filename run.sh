@@ -4,7 +4,6 @@ set -e
 cd "$(dirname "$0")"
 PORT=${PORT:-8080}
 FCGI_PORT=${FCGI_PORT:-9000}
-export MONO_IOMAP=all
 
 psql_uci() { PGPASSWORD=uci psql -h 127.0.0.1 -U uci -d uci -q -v ON_ERROR_STOP=1 "$@"; }
 
@@ -46,7 +45,7 @@ start)
 test)
     dotnet build src/UciUpload.csproj
     start_database
-    new_database
+    new_database db/sample.sql
     start_site
     SITE=http://127.0.0.1:$PORT dotnet test tests ;;
 esac

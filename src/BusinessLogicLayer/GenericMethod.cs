@@ -38,6 +38,21 @@ namespace BusinessLogicLayer
         }
 
         /// <summary>
+        /// The '~' Separated Values As The Parameters @p0,@p1... Of The Command; Returns Their Names
+        /// </summary>
+        static string AddValues(DbCommand oCommand, string Values)
+        {
+            string[] aValues = Values.Split('~');
+            string sParameters = "";
+            for (int i = 0; i < aValues.Length; i++)
+            {
+                AddParameter(oCommand, "@p" + i, aValues[i]);
+                sParameters += (i == 0 ? "@p" : ",@p") + i;
+            }
+            return sParameters;
+        }
+
+        /// <summary>
         /// Runs The Command; Each Result Set Is One Table
         /// </summary>
         internal static DataSet Fill(DbCommand oCommand)
@@ -127,15 +142,8 @@ namespace BusinessLogicLayer
         /// </summary>
         public int CallGeneric_ScalerFunction_Int(string FunctionName, string Values)
         {
-            string[] aValues = Values.Split('~');
             DbCommand oCommand = NewCommand("", CommandType.Text);
-            string sParameters = "";
-            for (int i = 0; i < aValues.Length; i++)
-            {
-                AddParameter(oCommand, "@p" + i, aValues[i]);
-                sParameters += (i == 0 ? "@p" : ",@p") + i;
-            }
-            oCommand.CommandText = "Select dbo." + FunctionName + "(" + sParameters + ")";
+            oCommand.CommandText = "Select dbo." + FunctionName + "(" + AddValues(oCommand, Values) + ")";
             return Convert.ToInt32(Fill(oCommand).Tables[0].Rows[0][0]);
         }
 
@@ -145,9 +153,7 @@ namespace BusinessLogicLayer
         public void CallGeneric_StoreProcedure(string ProcedureName, string Values)
         {
             DbCommand oCommand = NewCommand(ProcedureName, CommandType.StoredProcedure);
-            string[] aValues = Values.Split('~');
-            for (int i = 0; i < aValues.Length; i++)
-                AddParameter(oCommand, "@p" + i, aValues[i]);
+            AddValues(oCommand, Values);
             Fill(oCommand);
         }
 

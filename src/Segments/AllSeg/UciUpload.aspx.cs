@@ -55,8 +55,8 @@ public partial class Segments_AllSeg_UciUpload : System.Web.UI.Page, System.Web.
     static string fromDateValue;
     static string toDateValue;
     string id;
-    static string idfilename = string.Empty;
-    static string idfilepath = string.Empty;
+    string idfilename = string.Empty;
+    string idfilepath = string.Empty;
     protected System.Web.Profile.DefaultProfile Profile
     {
         get { return ((System.Web.Profile.DefaultProfile)(this.Context.Profile)); }
@@ -169,6 +169,7 @@ public partial class Segments_AllSeg_UciUpload : System.Web.UI.Page, System.Web.
         if (System.Web.HttpContext.Current.Session["userid"] == null)
         {
             Page.ClientScript.RegisterStartupScript(this.GetType(), "SighOff", "<script>SignOff();</script>");
+            return;
         }
         Page.ClientScript.RegisterStartupScript(this.GetType(), "PageLoad", "<script>Page_Load();</script>");
 
@@ -655,7 +656,7 @@ public partial class Segments_AllSeg_UciUpload : System.Web.UI.Page, System.Web.
     {
         ExcelFile objExcel = new ExcelFile();
         Gridbind = Uciupload();
-        if (Gridbind.Tables.Count > 0)
+        if (Gridbind != null && Gridbind.Tables.Count > 0)
         {
             //Get UCC Executive
             oGenericMethod = new GenericMethod();

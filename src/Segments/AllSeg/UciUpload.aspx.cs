@@ -98,8 +98,8 @@ public partial class Segments_AllSeg_UciUpload : System.Web.UI.Page, System.Web.
         string Call = eventArgs.Split('@')[0];
         if (Call == "CallAjax-Client")
         {
-            string name = eventArgument.ToString().Split('@')[1];
-            string name1 = eventArgument.ToString().Split('@')[2];
+            string name = eventArgument.Split('@')[1];
+            string name1 = eventArgument.Split('@')[2];
             CallUserList(Call, name, name1);
             CombinedGroupByQuery = CombinedGroupByQuery.Replace("\\'", "'");
             data = "AjaxQuery@" + CombinedGroupByQuery;
@@ -119,7 +119,7 @@ public partial class Segments_AllSeg_UciUpload : System.Web.UI.Page, System.Web.
                         s = "'" + Test[4] + "'";
                     else
                         s = s + ",'" + Test[4] + "'";
-                    data = "Client@" + s.ToString();
+                    data = "Client@" + s;
                 }
             }
         }
@@ -268,7 +268,7 @@ public partial class Segments_AllSeg_UciUpload : System.Web.UI.Page, System.Web.
             }
             else
             {
-                param[5] = "@BseAccounttype|" + GenericStoreProcedure.ParamDBType.VARCHAR + "|15|" + "" + "" + "|" + GenericStoreProcedure.ParamType.Out;
+                param[5] = "@BseAccounttype|" + GenericStoreProcedure.ParamDBType.VARCHAR + "|15|" + "" + "|" + GenericStoreProcedure.ParamType.Out;
             }
             param[6] = "@Batuser|" + GenericStoreProcedure.ParamDBType.VARCHAR + "|15|" + txtBatch.Text + "|" + GenericStoreProcedure.ParamType.Out;
         }
@@ -306,7 +306,7 @@ public partial class Segments_AllSeg_UciUpload : System.Web.UI.Page, System.Web.
         str[1, 0] = "Company";
         str[1, 1] = "'" + System.Web.HttpContext.Current.Session["LastCompany"].ToString() + "'";
         str[2, 0] = "Clientsinternalid";
-        str[2, 1] = "''" + str2.ToString().Replace(",", "','") + "''";
+        str[2, 1] = "''" + str2.Replace(",", "','") + "''";
         str[3, 0] = "Fromdate";
         str[3, 1] = "'" + dtDate.Value + "'";
         str[4, 0] = "Todate";
@@ -429,7 +429,7 @@ public partial class Segments_AllSeg_UciUpload : System.Web.UI.Page, System.Web.
                         M = txtBatch.Text;
                     }
 
-                    DateTime dtTodayDetails = Convert.ToDateTime(System.DateTime.Now.ToString());
+                    DateTime dtTodayDetails = System.DateTime.Now;
 
                     if (dtTodayDetails.Date.Day >= 10)
                     {
@@ -457,36 +457,36 @@ public partial class Segments_AllSeg_UciUpload : System.Web.UI.Page, System.Web.
                     {
                         if (Convert.ToString(ddlAccountTypebse.SelectedItem.Value) == "N")
                         {
-                            Path = "UCI_" + dtTodayDetails.Date.Year + "" + strMonth + "" + strDay + ".T" + M.ToString().Trim();
+                            Path = "UCI_" + dtTodayDetails.Date.Year + strMonth + strDay + ".T" + M.Trim();
                         }
                         else
                         {
-                            Path = "UCI_MOD_" + dtTodayDetails.Date.Year + "" + strMonth + "" + strDay + ".T" + M.ToString().Trim();
+                            Path = "UCI_MOD_" + dtTodayDetails.Date.Year + strMonth + strDay + ".T" + M.Trim();
                         }
-                        vLine = "10" + "|" + "M" + "|" + exch + "|" + fromdate_dt + "|" + M.ToString().Trim() + "|" + Gridbind.Tables[0].Rows.Count;
+                        vLine = "10" + "|" + "M" + "|" + exch + "|" + fromdate_dt + "|" + M.Trim() + "|" + Gridbind.Tables[0].Rows.Count;
                         filename = Path;
                     }
 
                     /* MCX SX */
                     if (Session["Segmentname"].ToString() == "MCXSX-CM" || Session["Segmentname"].ToString() == "MCXSX-CDX" || Session["Segmentname"].ToString() == "MCXSX-FO")
                     {
-                        Path = "MCX-SX_" + fromdate_dt + "_UCC" + exch + ".M" + M.ToString().Trim();
-                        vLine = "10" + "," + "M" + "," + exch + "," + fromdate_dt + "," + M.ToString().Trim() + "," + Gridbind.Tables[0].Rows.Count;
+                        Path = "MCX-SX_" + fromdate_dt + "_UCC" + exch + ".M" + M.Trim();
+                        vLine = "10" + "," + "M" + "," + exch + "," + fromdate_dt + "," + M.Trim() + "," + Gridbind.Tables[0].Rows.Count;
                         filename = Path;
                     }
 
                     /* MCX COMM */
                     if (Session["Segmentname"].ToString() == "MCX-COMM")
                     {
-                        Path = "MCX_" + fromdate_dt + "_UCC" + exch + ".M" + M.ToString().Trim();
-                        vLine = "10" + "," + "M" + "," + exch + "," + fromdate_dt + "," + M.ToString().Trim() + "," + Gridbind.Tables[0].Rows.Count;
+                        Path = "MCX_" + fromdate_dt + "_UCC" + exch + ".M" + M.Trim();
+                        vLine = "10" + "," + "M" + "," + exch + "," + fromdate_dt + "," + M.Trim() + "," + Gridbind.Tables[0].Rows.Count;
                         filename = Path;
                     }
 
                     /* BSE */
                     if (Session["Segmentname"].ToString() == "BSE-CM" || Session["Segmentname"].ToString() == "BSE-FO" || Session["Segmentname"].ToString() == "BSE-CDX")
                     {
-                        if (M.ToString() == "")
+                        if (M == "")
                         {
                             M = "01";
                         }
@@ -494,11 +494,11 @@ public partial class Segments_AllSeg_UciUpload : System.Web.UI.Page, System.Web.
                         {
                             oGenericMethod = new GenericMethod();
                             string[] getExchangeMaxText = oGenericMethod.GetFieldValue1("tbl_master_companyExchange", "exch_TMCode", "exch_internalId=" + HttpContext.Current.Session["usersegid"].ToString(), 1);
-                            Path = "NOME" + dtTodayDetails.Date.ToString("ddMMyy") + "." + getExchangeMaxText[0].ToString();
+                            Path = "NOME" + dtTodayDetails.Date.ToString("ddMMyy") + "." + getExchangeMaxText[0];
                         }
                         else
                         {
-                            Path = "UCI_" + dtTodayDetails.Date.Year + "" + strMonth + "" + strDay + "_" + ddlAccountTypebse.SelectedItem.Value + "" + M.ToString().Trim() + ".txt";
+                            Path = "UCI_" + dtTodayDetails.Date.Year + strMonth + strDay + "_" + ddlAccountTypebse.SelectedItem.Value + M.Trim() + ".txt";
                         }
 
                         vLine = "";
@@ -524,8 +524,7 @@ public partial class Segments_AllSeg_UciUpload : System.Web.UI.Page, System.Web.
                     {
                         Directory.CreateDirectory(Server.MapPath("../ExportFiles/UCI"));
                     }
-                    StreamWriter objStreamWriter = new StreamWriter(File, false);
-                    try
+                    using (StreamWriter objStreamWriter = new StreamWriter(File, false))
                     {
                         if (Session["Segmentname"].ToString().Contains("BSE") == false)
                         {
@@ -611,11 +610,6 @@ public partial class Segments_AllSeg_UciUpload : System.Web.UI.Page, System.Web.
                                 objStreamWriter.Write(objStreamWriter.NewLine);
                             }
                         }
-                    }
-                    finally
-                    {
-                        if (objStreamWriter != null)
-                            ((IDisposable)objStreamWriter).Dispose();
                     }
 
                     CbpSuggestISIN.JSProperties["cpall"] = Gridbind.Tables[1].Rows[0][0].ToString();

@@ -94,9 +94,9 @@ public partial class Segments_AllSeg_UciUpload : System.Web.UI.Page, System.Web.
         string Call = eventArgument.Split('@')[0];
         if (Call == "CallAjax-Client")
         {
-            string name = eventArgument.Split('@')[1];
-            string name1 = eventArgument.Split('@')[2];
-            CallUserList(Call, name, name1);
+            string fromDate = eventArgument.Split('@')[1];
+            string toDate = eventArgument.Split('@')[2];
+            CallUserList(Call, fromDate, toDate);
             CombinedGroupByQuery = CombinedGroupByQuery.Replace("\\'", "'");
             data = "AjaxQuery@" + CombinedGroupByQuery;
         }
@@ -107,14 +107,14 @@ public partial class Segments_AllSeg_UciUpload : System.Web.UI.Page, System.Web.
             for (int count = 0; count < Values.Length; count++)
             {
                 string[] value = Values[count].Split('!');
-                String[] Test = value[0].Split('~');
-                String WhichAjaxRowClick = Test[Test.Length - 1];
+                String[] Fields = value[0].Split('~');
+                String WhichAjaxRowClick = Fields[Fields.Length - 1];
                 if (WhichAjaxRowClick == "CLIENT")
                 {
                     if (s == "")
-                        s = "'" + Test[4] + "'";
+                        s = "'" + Fields[4] + "'";
                     else
-                        s = s + ",'" + Test[4] + "'";
+                        s = s + ",'" + Fields[4] + "'";
                     data = "Client@" + s;
                 }
             }
@@ -236,17 +236,17 @@ public partial class Segments_AllSeg_UciUpload : System.Web.UI.Page, System.Web.
     private DataSet Uciupload()
     {
         string[,] str = new string[10, 2];
-        string str2 = "";
+        string clientIds = "";
         if (RblClient.SelectedIndex == 1)
-            str2 = HDNClient.Value;
+            clientIds = HDNClient.Value;
         else
-            str2 = "NA";
+            clientIds = "NA";
 
         DataSet dataSet = new DataSet();
         string[] param = new string[10];
         param[0] = "Segmentname|" + GenericStoreProcedure.ParamDBType.VARCHAR + "|50|" + Session["Segmentname"].ToString().Replace("-", " - ") + "|" + GenericStoreProcedure.ParamType.Out;
         param[1] = "Company|" + GenericStoreProcedure.ParamDBType.VARCHAR + "|20|" + System.Web.HttpContext.Current.Session["LastCompany"].ToString() + "|" + GenericStoreProcedure.ParamType.Out;
-        param[2] = "Clientsinternalid|" + GenericStoreProcedure.ParamDBType.VARCHAR + "|-1|" + str2 + "|" + GenericStoreProcedure.ParamType.Out;
+        param[2] = "Clientsinternalid|" + GenericStoreProcedure.ParamDBType.VARCHAR + "|-1|" + clientIds + "|" + GenericStoreProcedure.ParamType.Out;
         param[3] = "Fromdate|" + GenericStoreProcedure.ParamDBType.Datetime + "|25|" + dtDate.Date + "|" + GenericStoreProcedure.ParamType.Out;
         param[4] = "@Todate|" + GenericStoreProcedure.ParamDBType.Datetime + "|25|" + dtToDate.Date + "|" + GenericStoreProcedure.ParamType.Out;
 
@@ -302,7 +302,7 @@ public partial class Segments_AllSeg_UciUpload : System.Web.UI.Page, System.Web.
         str[1, 0] = "Company";
         str[1, 1] = "'" + System.Web.HttpContext.Current.Session["LastCompany"].ToString() + "'";
         str[2, 0] = "Clientsinternalid";
-        str[2, 1] = "''" + str2.Replace(",", "','") + "''";
+        str[2, 1] = "''" + clientIds.Replace(",", "','") + "''";
         str[3, 0] = "Fromdate";
         str[3, 1] = "'" + dtDate.Value + "'";
         str[4, 0] = "Todate";
@@ -701,7 +701,7 @@ public partial class Segments_AllSeg_UciUpload : System.Web.UI.Page, System.Web.
             idfilename = tmpdtpath.Rows[0][0].ToString();
             idfilepath = tmpdtpath.Rows[0][1].ToString();
         }
-        fn();
+        DownloadFile();
     }
 
     private static string EscapeSql(string value)
@@ -715,7 +715,7 @@ public partial class Segments_AllSeg_UciUpload : System.Web.UI.Page, System.Web.
         return Path.GetFullPath(path).StartsWith(baseDir, StringComparison.OrdinalIgnoreCase);
     }
 
-    protected void fn()
+    protected void DownloadFile()
     {
         string path = Server.MapPath(@"..\" + idfilepath);
 
